@@ -126,6 +126,7 @@ public class DebugController : MonoBehaviour {
     {
         if (GameController.data != null)
         {
+            GameController.data.StartCoroutine("PopRateMeUI");
         }
     }
 
