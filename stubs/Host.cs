@@ -79,12 +79,9 @@ namespace UnityEngine
             {
                 Call(script, method, arg);
             }
-            foreach (Transform child in target.transform.children.ToList())
+            foreach (Transform child in children ? target.transform.children.Where(c => c.gameObject.activeSelf).ToList() : new List<Transform>())
             {
-                if (children && child.gameObject.activeSelf)
-                {
-                    Send(child.gameObject, method, arg, true);
-                }
+                Send(child.gameObject, method, arg, true);
             }
         }
 
