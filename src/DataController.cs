@@ -70,6 +70,7 @@ public class DataController : MonoBehaviour {
 			else if (data != this)
 			{
 				Destroy(gameObject);
+				return;
 			}
 
         // On first run this picks "ru" for a Russian system and "en" otherwise, saves, and reloads
@@ -158,6 +159,7 @@ public class DataController : MonoBehaviour {
         df.shadow = shadow;
         df.attempts = attempts;
         df.skyBox_id = skyBox_id;
+        df.blackColor = blackColor;
 
 		bf.Serialize (file, df);
 		file.Close();
@@ -172,8 +174,15 @@ public class DataController : MonoBehaviour {
             BinaryFormatter bf = new BinaryFormatter();
             bf.Binder = new DataFileBinder();
             FileStream file = File.Open(Application.persistentDataPath + "/gameData.dat", FileMode.Open);
-            DataFile df = (DataFile)bf.Deserialize(file);
-            file.Close();
+            DataFile df;
+            try
+            {
+                df = (DataFile)bf.Deserialize(file);
+            }
+            finally
+            {
+                file.Close();
+            }
 
             lastLevel = df.lastLevel;
             perfectLevels = df.perfectLevels;

@@ -65,13 +65,13 @@ public class LorleviaPromo : MonoBehaviour {
         else
         {
             // Each entry in the response is "app_id;text;img_url", and entries are separated by
-            // "</br>". An entry with fewer than three non-empty fields is skipped, and any extra
-            // fields are ignored.
+            // "</br>". An entry with fewer than three fields is skipped, and any extra fields are
+            // ignored.
             string[] result = www.text.Split(new string[] { "</br>" }, System.StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string s in result)
             {
-                string[] tmp = s.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] tmp = s.Split(new char[] { ';' }, System.StringSplitOptions.None);
                 if (tmp.Length < 3)
                 {
                     continue;
@@ -117,9 +117,15 @@ public class LorleviaPromo : MonoBehaviour {
         {
             WWW www = new WWW(imageURL);
             yield return www;
+            if (www.error != null && www.error.ToString() != string.Empty)
+            {
+                Debug.Log(www.error.ToString());
+                Destroy(gameObject);
+                yield break;
+            }
             www.LoadImageIntoTexture(newTex);
 
-            // The panels are shown only after the image request has returned.
+            // The panels are shown only after the image request has succeeded.
             invPanel.SetActive(true);
             bannerContainer.SetActive(true);
             break;

@@ -86,11 +86,13 @@ public class GameTests : IDisposable
         Assert.Equal((1f, 1, 1, true, true), (first.lastLevel, first.currentZone, first.skyBox_id, first.sound, first.shadow));
         first.lastLevel = 4;
         first.perfectLevels.Add(2);
+        first.blackColor = true;
         first.Save();
 
         DataController second = new GameObject("Data").AddComponent<DataController>();
         Assert.Equal(4f, second.lastLevel);
         Assert.Equal(new List<int> { 2 }, second.perfectLevels);
+        Assert.True(second.blackColor);
 
         using (FileStream file = File.Create(Path.Combine(dir, "gameData.dat")))
         {
@@ -104,10 +106,10 @@ public class GameTests : IDisposable
     {
         string dir = Launch(lang: "ru_RU.UTF-8");
         Assert.Equal("ru", PlayerPrefs.GetString("Language"));
-        // The reloaded menu's own Data counted once more before it gave way.
-        Assert.Equal((1, 2), (Data.numLaunch, PlayerPrefs.GetInt("numLaunch")));
+        // The reloaded menu's own Data gives way without counting.
+        Assert.Equal((1, 1), (Data.numLaunch, PlayerPrefs.GetInt("numLaunch")));
         Launch(dir);
-        Assert.Equal((3, 3), (Data.numLaunch, PlayerPrefs.GetInt("numLaunch")));
+        Assert.Equal((2, 2), (Data.numLaunch, PlayerPrefs.GetInt("numLaunch")));
         Launch(lang: "C.UTF-8");
         Assert.Equal("en", PlayerPrefs.GetString("Language"));
     }
