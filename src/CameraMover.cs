@@ -31,7 +31,7 @@ public class CameraMover : MonoBehaviour {
 
     public bool moving;
 
-    float greh;
+    float tolerance;
 	float zVelocity;
 
 	// Use this for initialization
@@ -46,7 +46,7 @@ public class CameraMover : MonoBehaviour {
         introZoom = false;
         zooming = true;
         // Tolerance: an axis within 0.00095 of its target is left unchanged.
-        greh = 0.00095f;
+        tolerance = 0.00095f;
         lookMode = false;
     }
 	
@@ -60,7 +60,7 @@ public class CameraMover : MonoBehaviour {
             // The velocity refs persist across frames, and SmoothDamp needs them to stay smooth.
             newZPos = Mathf.SmoothDamp(transform.position.z, newZ, ref zVelocity, smoothTimeZoom);
             // Reaching the z target clears zooming. The shown code sets it true only in Start.
-            if (transform.position.z < newZ - greh || transform.position.z > newZ + greh)
+            if (transform.position.z < newZ - tolerance || transform.position.z > newZ + tolerance)
             {
                 transform.position = new Vector3(transform.position.x, transform.position.y, newZPos);
             }
@@ -71,13 +71,13 @@ public class CameraMover : MonoBehaviour {
 
 
             newXPos = Mathf.SmoothDamp(transform.position.x, newX, ref xVelocity, smoothTimeZoom);
-            if (transform.position.x < newX - greh || transform.position.x > newX + greh)
+            if (transform.position.x < newX - tolerance || transform.position.x > newX + tolerance)
             {
                 transform.position = new Vector3(newXPos, transform.position.y, transform.position.z);
             }
 
             newYPos = Mathf.SmoothDamp(transform.position.y, newY, ref yVelocity, smoothTimeZoom);
-            if (transform.position.y < newY - greh || transform.position.y > newY + greh)
+            if (transform.position.y < newY - tolerance || transform.position.y > newY + tolerance)
             {
                 transform.position = new Vector3(transform.position.x, newYPos, transform.position.z);
             }
@@ -98,7 +98,7 @@ public class CameraMover : MonoBehaviour {
                 transform.Rotate(0, 0, -newZPos);
             }
 
-            if (newZPos < newZ + greh && newZPos > newZ - greh)
+            if (newZPos < newZ + tolerance && newZPos > newZ - tolerance)
             {
                 introZoom = false;
             }
