@@ -41,7 +41,7 @@ public class CameraMover : MonoBehaviour {
         transform.position = new Vector3(0,0, DataController.data.startZPos);
         newZ = DataController.data.zPos;
 
-        swiper = GetComponent("Swiper") as Swiper;
+        swiper = GetComponent<Swiper>();
 
         introZoom = false;
         zooming = true;

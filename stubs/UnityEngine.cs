@@ -49,7 +49,6 @@ namespace UnityEngine
         public void SetActive(bool value) => activeSelf = value;
         public T AddComponent<T>() where T : Component, new() => (T)Host.Add(this, new T());
         public T GetComponent<T>() where T : Component => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
 
         public T GetComponentInChildren<T>() where T : Component
         {
@@ -68,7 +67,6 @@ namespace UnityEngine
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
-        public Component GetComponent(string type) => gameObject.GetComponent(type);
         public T GetComponentInChildren<T>() where T : Component => gameObject.GetComponentInChildren<T>();
         public void BroadcastMessage(string method, object arg, SendMessageOptions options) => Host.Send(gameObject, method, arg, true);
     }
