@@ -98,7 +98,7 @@ public class GameController : MonoBehaviour
         {
             // Start reads DataController.data, so the data prefab is created here when none exists
             // yet, as when a level scene is opened on its own.
-            GameObject dataPref = Instantiate(Resources.Load("Prefabs/Data")) as GameObject;
+            Instantiate(Resources.Load("Prefabs/Data"));
         }
         // This found object is only a template: Start clones it once per bullet and then destroys
         // it.
@@ -151,7 +151,7 @@ public class GameController : MonoBehaviour
 
         Destroy(uiBullet);
 
-        GameObject es = Instantiate(eventSystem);
+        Instantiate(eventSystem);
 
         // The key includes the build index, so the tutorial shows at most once per level.
         if (PlayerPrefs.GetInt("showed_tut" + currentLevel, 0) == 0 && tutor != null)
