@@ -57,9 +57,9 @@ public class LorleviaPromo : MonoBehaviour {
 
         yield return www;
 
-        if (www.error != null && www.error.ToString() != string.Empty)
+        if (www.error != null && www.error != string.Empty)
         {
-            Debug.Log(www.error.ToString());
+            Debug.Log(www.error);
             Destroy(gameObject);
         }
         else
@@ -117,9 +117,9 @@ public class LorleviaPromo : MonoBehaviour {
         {
             WWW www = new WWW(imageURL);
             yield return www;
-            if (www.error != null && www.error.ToString() != string.Empty)
+            if (www.error != null && www.error != string.Empty)
             {
-                Debug.Log(www.error.ToString());
+                Debug.Log(www.error);
                 Destroy(gameObject);
                 yield break;
             }
