@@ -71,16 +71,16 @@ public class LorleviaPromo : MonoBehaviour {
 
             foreach (string s in result)
             {
-                string[] tmp = s.Split(new char[] { ';' }, System.StringSplitOptions.None);
-                if (tmp.Length < 3)
+                string[] fields = s.Split(new char[] { ';' }, System.StringSplitOptions.None);
+                if (fields.Length < 3)
                 {
                     continue;
                 }
                 PromoUnit pu = new PromoUnit();
 
-                pu.app_id = tmp[0];
-                pu.text = tmp[1];
-                pu.img_url = tmp[2];
+                pu.app_id = fields[0];
+                pu.text = fields[1];
+                pu.img_url = fields[2];
 
                 PromoUnits.Add(pu);
             }
