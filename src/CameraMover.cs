@@ -59,7 +59,7 @@ public class CameraMover : MonoBehaviour {
         {
             // The velocity refs persist across frames, and SmoothDamp needs them to stay smooth.
             newZPos = Mathf.SmoothDamp(transform.position.z, newZ, ref zVelocity, smoothTimeZoom);
-            // Reaching the z target clears zooming. The shown code sets it true only in Start.
+            // Reaching the z target clears zooming. Only Start sets it true.
             if (transform.position.z < newZ - tolerance || transform.position.z > newZ + tolerance)
             {
                 transform.position = new Vector3(transform.position.x, transform.position.y, newZPos);

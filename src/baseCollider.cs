@@ -50,8 +50,7 @@ public class baseCollider : MonoBehaviour {
     void FixedUpdate()
     {
 
-        // The shown code only ever sets isSleep true, so LateUpdate checks every frame once greens
-        // are present.
+        // Nothing sets isSleep false, so LateUpdate checks every frame once greens are present.
         isSleep = true;
     }
 
