@@ -65,8 +65,7 @@ public class DebugController : MonoBehaviour {
         {
             // display two fractional digits (f2 format)
             float fps = accum/frames;
-            string format = System.String.Format("{0:F2} FPS",fps);
-            FPS_text.text = format;
+            FPS_text.text = System.String.Format("{0:F2} FPS",fps);
 
             // The first interval lasts 0.5 s and later ones last updateInterval.
             timeleft = updateInterval;
