@@ -38,10 +38,9 @@ public class AdmobController : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        string unit_id = ANDROID_INTERSTITIAL_UNIT_ID;
         // Initialize the Google Mobile Ads SDK.
         MobileAds.SetiOSAppPauseOnBackground(true);
-        MobileAds.Initialize(unit_id);
+        MobileAds.Initialize(ANDROID_INTERSTITIAL_UNIT_ID);
     }
 
     void Update()
@@ -53,15 +52,13 @@ public class AdmobController : MonoBehaviour
 
     public void RequestInterstitial()
     {
-        string adUnitId = ANDROID_INTERSTITIAL_UNIT_ID;
-
         // Each request replaces the previous ad object, and the old one is destroyed first.
         if (interstitial != null)
         {
             interstitial.Destroy();
         }
 
-        interstitial = new InterstitialAd(adUnitId);
+        interstitial = new InterstitialAd(ANDROID_INTERSTITIAL_UNIT_ID);
 
         interstitial.OnAdLoaded += HandleInterstitialLoaded;
         interstitial.OnAdFailedToLoad += HandleInterstitialFailedToLoad;
